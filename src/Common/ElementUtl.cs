@@ -1,0 +1,20 @@
+using MovieMaker.ElementsManager.DataSet;
+using System.IO;
+
+namespace MovieMaker.ElementsManager.Common
+{
+    /// <summary>
+    /// Treats a path with an extension as a file and anything else as a folder that must hold at
+    /// least one file.
+    /// </summary>
+    public class ElementUtl
+    {
+        public static bool IsDownloadOfElement(string url)
+        {
+            if (Path.HasExtension(url))
+                return File.Exists(url);
+            var dir = new DirectoryInfo(url);
+            return dir.Exists && dir.GetFiles().Length > 0;
+        }
+    }
+}

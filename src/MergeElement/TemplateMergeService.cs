@@ -1,0 +1,21 @@
+using MovieMaker.LogFactory.ITF;
+using MovieMaker.Models;
+using MovieMaker.LogFactory.Factory;
+using MovieMaker.Models.Interfaces;
+
+namespace MovieMaker.ElementsManager.MergeElement
+{
+    /// <summary>
+    /// 模板归并服务
+    /// </summary>
+    class TemplateMergeService : MergeService
+    {
+        public TemplateMergeService(ILog in_logger, string m_strConfigAppPath)
+            : base(m_strConfigAppPath)
+        {
+            // Online and offline templates load into separate repositories.
+            onlineRepository = new TemplateElementRepository(in_logger);
+            offlineRepository = new TemplateElementRepository(in_logger);
+        }
+    }
+}
