@@ -7,6 +7,7 @@ using MovieMaker.LogFactory.ITF;
 using MovieMaker.Models;
 using MovieMaker.Models.Model;
 using MovieMaker.Models.Model.Text;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,7 +20,7 @@ namespace MovieMaker.ElementsManager.Common
     /// <summary>
     /// 文字素材解析
     /// </summary>
-    public class TextMaterialResolver : AbsMaterialResolver
+    public partial class TextMaterialResolver : AbsMaterialResolver
     {
         /// <summary>
         /// Set only by ProcessingConfigExtra from the config's "resource" entry, and left as is
@@ -155,6 +156,11 @@ namespace MovieMaker.ElementsManager.Common
             {
                 _textResourcePath = kv.Value.ToString();
             }
+
+            // The font lists are JSON string arrays; anything else gives null, which
+            // ProcessingFontFamily treats as empty.
+            CNFontFamilys = (configContentEntity.Extra["CNSupport"] as JArray)?.ToObject<string[]>();
+            ENFontFamilys = (configContentEntity.Extra["ENSupport"] as JArray)?.ToObject<string[]>();
 
             base.ProcessingConfigExtra(configContentEntity);
         }

@@ -14,29 +14,12 @@ namespace MovieMaker.ElementsManager.Common
     /// Text styles skip the category, thumbnail and name checks of the base class, so every enabled
     /// item is listed.
     /// </summary>
-    public class TextMaterialResolver : AbsMaterialResolver
+    public partial class TextMaterialResolver : AbsMaterialResolver
     {
-        private readonly IFileOpration fileOperation;
-        protected override MaterialType Type => MaterialType.FontStyle;
-
-        public TextMaterialResolver(ILog in_logger, IFileOpration _fileOperation)
-            : base(in_logger)
-        {
-            m_logger = in_logger;
-            fileOperation = _fileOperation;
-        }
         private const string Text_Demo_Type_Key = "TxtType";
 
         private string[] CNFontFamilys;
         private string[] ENFontFamilys;
-
-        protected override void ProcessingConfigExtra(ConfigContentEntity configContentEntity)
-        {
-            // Extra values are only used if they are already string arrays; anything else gives
-            // null, which ProcessingFontFamily treats as empty.
-            CNFontFamilys = configContentEntity.Extra["CNSupport"] as string[];
-            ENFontFamilys = configContentEntity.Extra["ENSupport"] as string[];
-        }
 
         /// <summary>
         /// 获取素材Model基础数据信息
@@ -121,14 +104,14 @@ namespace MovieMaker.ElementsManager.Common
             {
                 foreach (var item in allFonts.Distinct())
                 {
-                    var locals = fileOperation.InFonts(item);
+                    var locals = m_fileOpration.InFonts(item);
                     // Installed fonts add their family names; a name not found locally is kept as
                     // written.
                     if (locals.Length > 0)
                     {
                         foreach (var font in locals)
                         {
-                            appointFonts.AddRange(fileOperation.GetFontFamiles(font));
+                            appointFonts.AddRange(m_fileOpration.GetFontFamiles(font));
                         }
                     }
                     else

@@ -53,6 +53,8 @@ namespace MovieMaker.ElementsManager.Common
                     }
                 }
                 materialModel.EffectJson = dic;
+                // Transitions have no preview clip, so the thumbnail image is used as the preview.
+                materialModel.PreviewPath = materialModel.ThumImagePath;
                 return true;
             }
             return false;

@@ -20,6 +20,8 @@ using System.Threading.Tasks;
 
 namespace MovieMaker.ElementsManager.Impl
 {
+    using Common = MovieMaker.Common;
+
     /// <summary>
     /// Keeps one MergeService per resource type for the whole lifetime of this instance, so the
     /// bundled config and any online config loaded later for the same type act on the same object.

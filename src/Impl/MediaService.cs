@@ -9,6 +9,8 @@ using System.IO;
 
 namespace MovieMaker.ElementsManager.Impl
 {
+    using Common = MovieMaker.Common;
+
     /// <summary>
     /// Persists the user's imported media list as an XML file named MediaData.dat in
     /// MaterialCachePath.

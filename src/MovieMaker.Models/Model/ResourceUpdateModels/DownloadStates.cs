@@ -1,0 +1,10 @@
+namespace MovieMaker.Models.Model.ResourceUpdateModels
+{
+    public enum DownloadStates
+    {
+        Finished,
+        Unfinished,
+        Succeed = Finished,
+        NotDownload = Unfinished
+    }
+}
