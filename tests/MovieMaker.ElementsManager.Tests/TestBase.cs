@@ -34,7 +34,7 @@ namespace MovieMaker.ElementsManager.Tests
             SingletonBase<ConfigVersionService>.Instance.ResolveConfigVersion("[]");
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Directory.Delete(m_home, true);
         }
@@ -120,7 +120,7 @@ namespace MovieMaker.ElementsManager.Tests
 
         public void WriteTo(string dir, string fileName)
         {
-            File.WriteAllText(Path.Combine(dir, fileName), ToJson());
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(dir).FullName, fileName), ToJson());
         }
 
         public class Category
