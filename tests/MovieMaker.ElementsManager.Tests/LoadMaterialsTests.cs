@@ -1,7 +1,6 @@
 using MovieMaker.Common.Utls;
 using MovieMaker.Infrastructure.Interfaces;
 using MovieMaker.Models;
-using MovieMaker.Models.Model;
 using MovieMaker.Models.Model.EnumType;
 using MovieMaker.Models.Model.ResourceUpdateModels;
 using Newtonsoft.Json;
@@ -97,27 +96,6 @@ namespace MovieMaker.ElementsManager.Tests
             Assert.False(service.ResolveMaterialResource(filters[1], ResourceTypes.Filter));
         }
 
-        /// <summary>
-        /// The host's probe of a clip, standing in for the real one.
-        /// </summary>
-        private class ClipProbe : IFileOpration
-        {
-            public PropertiesInfo GetProperties(string file, string option)
-            {
-                return new PropertiesInfo { Video = new VideoInfo { Length = 75, FrameRate = 30, Time = "00:00:03" }, Audio = new AudioInfo() };
-            }
-
-            public string[] InFonts(string family)
-            {
-                return family == "Installed" ? new[] { "/fonts/installed.ttf" } : new string[0];
-            }
-
-            public IEnumerable<string> GetFontFamiles(string fontFile)
-            {
-                return new[] { "Installed Regular", "Installed Bold" };
-            }
-        }
-
         [Fact]
         public void Text_ReadsItsClipAndXml_AndAHeadOrTailTakesItsTimingFromThePropertyFileOrTheHost()
         {
@@ -136,7 +114,7 @@ namespace MovieMaker.ElementsManager.Tests
             File.WriteAllText(Path.Combine(clips, "Intro.webm"), "webm");
             File.WriteAllText(Path.Combine(clips, "Outro.webm"), "webm");
 
-            var texts = Load(catalogue, "text.json", ResourceTypes.Text, new ClipProbe());
+            var texts = Load(catalogue, "text.json", ResourceTypes.Text, new HostFiles());
 
             Assert.Equal(Path.Combine(PathUtils.LocalConfigsPath, caption.ToString(), "Caption.webm"), texts[0].TextVideoPath);
             Assert.Equal("caption", texts[0].EffectName);

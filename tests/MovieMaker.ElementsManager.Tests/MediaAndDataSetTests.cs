@@ -3,9 +3,7 @@ using MovieMaker.Common.Model;
 using MovieMaker.Common.Utls;
 using MovieMaker.ElementsManager.DataSet;
 using MovieMaker.ElementsManager.Impl;
-using MovieMaker.Infrastructure.Interfaces;
 using MovieMaker.Models;
-using MovieMaker.Models.Model;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -104,24 +102,6 @@ namespace MovieMaker.ElementsManager.Tests
             Assert.Equal("180", spin.EffectJson["angle"]);
         }
 
-        private class Fonts : IFileOpration
-        {
-            public PropertiesInfo GetProperties(string file, string option)
-            {
-                return null;
-            }
-
-            public string[] InFonts(string family)
-            {
-                return family == "Kai" ? new[] { "/fonts/kai.ttf" } : new string[0];
-            }
-
-            public IEnumerable<string> GetFontFamiles(string fontFile)
-            {
-                return new[] { "Kai Regular", "Kai Bold" };
-            }
-        }
-
         [Fact]
         public void TextDataSet_TakesFontsThroughTheHostDemoTypeAndTheXmlEffect()
         {
@@ -136,7 +116,7 @@ namespace MovieMaker.ElementsManager.Tests
             MaterialFile(cn, "Title.xml", Effect("title"));
             MaterialFile(en, "Subtitle.xml", Effect("subtitle", null, "size", "12"));
 
-            var texts = new TextMaterialDataSet(Logger, new Fonts()).ResolveMaterialModel();
+            var texts = new TextMaterialDataSet(Logger, new HostFiles()).ResolveMaterialModel();
 
             Assert.Equal(new[] { "Kai Regular", "Kai Bold", "Song", "Arial" }, texts[0].AppointFonts);
             Assert.Equal(new[] { "Arial" }, texts[1].AppointFonts);

@@ -4,6 +4,7 @@ using MovieMaker.ElementsManager.Impl;
 using MovieMaker.Infrastructure.Interfaces;
 using MovieMaker.LogFactory.Factory;
 using MovieMaker.LogFactory.ITF;
+using MovieMaker.Models.Model;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -66,6 +67,28 @@ namespace MovieMaker.ElementsManager.Tests
             for (var i = 0; i < properties.Length; i += 2)
                 effect.Add(new XElement("property", new XAttribute("name", properties[i]), properties[i + 1]));
             return new XElement("config", effect).ToString();
+        }
+    }
+
+    /// <summary>
+    /// Stands in for the host's file operations: every clip is 75 frames at 30 fps with sound,
+    /// and the "Kai" family is installed as two fonts.
+    /// </summary>
+    public class HostFiles : IFileOpration
+    {
+        public PropertiesInfo GetProperties(string file, string option)
+        {
+            return new PropertiesInfo { Video = new VideoInfo { Length = 75, FrameRate = 30, Time = "00:00:03" }, Audio = new AudioInfo() };
+        }
+
+        public string[] InFonts(string family)
+        {
+            return family == "Kai" ? new[] { "/fonts/kai.ttf" } : new string[0];
+        }
+
+        public IEnumerable<string> GetFontFamiles(string fontFile)
+        {
+            return new[] { "Kai Regular", "Kai Bold" };
         }
     }
 
