@@ -77,6 +77,10 @@ namespace MovieMaker.ElementsManager
                             musicPath = Path.Combine(Path.Combine(PathUtils.LocalConfigsPath, element.ID.ToString()),
                                               $"{element.ToString()}.{musicType}");
                         }
+                        else
+                        {
+                            musicPath = Path.Combine(materialModel.MaterialPath, $"{materialModel.DisplayName}.{musicType}");
+                        }
                     }
                 }
             }

@@ -40,7 +40,7 @@ namespace MovieMaker.ElementsManager
             {
                 return false;
             }
-            return ConfigVersions.Any(t => (t.ID == id) && NeedUpdate(t, id, version) && (t.Suport_Apps.Contains(app_version)));
+            return ConfigVersions.Any(t => (t.ID == id) && NeedUpdate(t, id, version) && (t.Suport_Apps != null) && (t.Suport_Apps.Contains(app_version)));
         }
 
         public ConfigVersionEntity CheckUpdateEntity(Guid id, string version, string app_version, string configType)
@@ -61,7 +61,7 @@ namespace MovieMaker.ElementsManager
                 return ConfigVersions.FirstOrDefault(t => (configType.Equals(t.Type, StringComparison.OrdinalIgnoreCase)) && (t.Suport_Apps != null) && (t.Suport_Apps.Contains(app_version)));
             }
 
-            return ConfigVersions.FirstOrDefault(t => (t.ID == id) && NeedUpdate(t, id, version) && (t.Suport_Apps.Contains(app_version)));
+            return ConfigVersions.FirstOrDefault(t => (t.ID == id) && NeedUpdate(t, id, version) && (t.Suport_Apps != null) && (t.Suport_Apps.Contains(app_version)));
         }
 
         /// <summary>

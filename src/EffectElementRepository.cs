@@ -125,9 +125,8 @@ namespace MovieMaker.ElementsManager
 
         private void LoadVideoEffectExtra(ElementEntity element, MaterialModel materialModel)
         {
-            // When Extra is null the comparison is false and the code below runs with a null
-            // Extra.
-            if (element?.Extra?.Count <= 0)
+            // A null or empty Extra leaves the type Unknown.
+            if (!(element?.Extra?.Count > 0))
             {
                 return;
             }

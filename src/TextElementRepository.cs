@@ -59,8 +59,11 @@ namespace MovieMaker.ElementsManager
             materialModel.FullScreenUrl = Path.Combine(materialModel.MaterialPath, "fullscreen.html");
             materialModel.SourceFileAddress = Path.Combine(materialModel.MaterialPath, materialModel.DisplayName + ".xml");
 
-            // The ".xml" description is loaded without an existence check, so a missing file
-            // throws rather than returning false.
+            // Without its ".xml" description the material is not usable.
+            if (!File.Exists(materialModel.SourceFileAddress))
+            {
+                return false;
+            }
             XElement doc = XElement.Load(materialModel.SourceFileAddress);
             var effectEle = doc.XPathSelectElement("effect");
             if (effectEle == null)

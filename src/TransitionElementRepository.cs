@@ -45,8 +45,8 @@ namespace MovieMaker.ElementsManager
                 return false;
             }
             string effectName = string.Empty;
-            // Default type used only if the XML has no effect element; a present effect must carry
-            // both name and type attributes.
+            // Default type used when the XML has no effect element or the effect has no type
+            // attribute.
             string transType = "transition";
             Dictionary<string, string> effJson = LoadTransitionXml(materialModel.SourceFileAddress, keys, ref effectName, ref transType);
             materialModel.TransitionType = transType;
@@ -66,8 +66,8 @@ namespace MovieMaker.ElementsManager
                 var effectEle = doc.XPathSelectElement("effect");
                 if (effectEle != null)
                 {
-                    effect_name = effectEle.Attribute("name").Value.Trim();
-                    transition_type = effectEle.Attribute("type").Value.Trim();
+                    effect_name = effectEle.Attribute("name")?.Value.Trim() ?? effect_name;
+                    transition_type = effectEle.Attribute("type")?.Value.Trim() ?? transition_type;
                     foreach (var property in effectEle.XPathSelectElements("property"))
                     {
                         XAttribute attr_name = property.Attribute("name");
@@ -80,9 +80,8 @@ namespace MovieMaker.ElementsManager
                             {
                                 value = Path.Combine(new FileInfo(xmlPath).Directory.FullName, value);
                             }
-                            // Add throws on a repeated property name, unlike the other
-                            // repositories, which overwrite.
-                            res.Add(attr_name.Value.Trim(), value);
+                            // A repeated property name keeps the last value.
+                            res[attr_name.Value.Trim()] = value;
                         }
                     }
                 }

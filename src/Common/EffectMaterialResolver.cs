@@ -11,8 +11,8 @@ using System.Xml.XPath;
 namespace MovieMaker.ElementsManager.Common
 {
     /// <summary>
-    /// Effects need an XML file named after the item in its folder, whose root "effect" carries a
-    /// non-empty name.
+    /// Effects need an XML file named after the item in its folder, whose "effect" element under
+    /// the root carries a non-empty name.
     /// </summary>
     public class EffectMaterialResolver : AbsMaterialResolver
     {

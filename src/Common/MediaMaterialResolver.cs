@@ -37,8 +37,8 @@ namespace MovieMaker.ElementsManager.Common
 
         protected override bool ProcessingElementExtra(ElementEntity element, MaterialModel materialModel)
         {
-            // Built-in tracks always use .mp3 here; Extra "Type" only changes the extension of
-            // online tracks.
+            // .mp3 unless Extra gives Length, Duration and a "Type", which sets the extension of
+            // built-in and online tracks alike.
             var sourceFileAddress = Path.Combine(materialModel.MaterialPath, materialModel.DisplayName + ".mp3");
             if (element != null
                 && element.Extra?.Count > 0
@@ -60,6 +60,10 @@ namespace MovieMaker.ElementsManager.Common
                         sourceFileAddress = Path.Combine(
                             Path.Combine(PathUtils.LocalConfigsPath, element.ID.ToString()),
                                 $"{element}.{extension}");
+                    }
+                    else
+                    {
+                        sourceFileAddress = Path.Combine(materialModel.MaterialPath, materialModel.DisplayName + "." + extension);
                     }
                 }
             }

@@ -41,8 +41,8 @@ namespace MovieMaker.ElementsManager.Common
 
         /// <summary>
         /// Fills the paths, effect name, effect properties and, for intro and outro templates, the
-        /// preview clip's timing. Returns false when the settings file has no effect element or
-        /// effect name, or when an intro or outro template has no preview clip.
+        /// preview clip's timing. Returns false when the settings file is missing or has no effect
+        /// element or effect name, or when an intro or outro template has no preview clip.
         /// </summary>
         protected override bool ResolveMaterialResource(MaterialModel materialModel)
         {
@@ -64,6 +64,8 @@ namespace MovieMaker.ElementsManager.Common
             materialModel.SourceFileAddress = Path.Combine(materialModel.MaterialPath, materialModel.DisplayName + ".xml");
 
             //-. 效果
+            if (!File.Exists(materialModel.SourceFileAddress))
+                return false;
             XElement doc = XElement.Load(materialModel.SourceFileAddress);
             XElement effectEle = doc.XPathSelectElement("effect");
             if (effectEle == null)

@@ -51,11 +51,14 @@ namespace MovieMaker.ElementsManager.Tests
             var catalogue = new Catalogue();
             var song = catalogue.Add("Song", new { Length = 250, Duration = "00:00:10", Type = "wav" }, thumbnail: false);
             var jingle = catalogue.Add("Jingle", new { Length = 25, Duration = "00:00:01" }, thumbnail: false);
+            catalogue.Add("Bell", new { Length = 50, Duration = "00:00:02", Type = "ogg" }, thumbnail: false);
+            catalogue.Elements[2]["Local_File"] = "/bundled-music";
 
             var tracks = Load(catalogue, "music.json", type);
 
             Assert.Equal(Path.Combine(PathUtils.LocalConfigsPath, song.ToString(), "Song.wav"), tracks[0].SourceFileAddress);
             Assert.Equal(Path.Combine(PathUtils.LocalConfigsPath, jingle.ToString(), "Jingle.mp3"), tracks[1].PreviewPath);
+            Assert.Equal(Path.Combine(PathUtils.AppPath, "bundled-music", "Bell.ogg"), tracks[2].SourceFileAddress);
             Assert.Equal(250, tracks[0].FpsLength);
             Assert.Equal("00:00:10", tracks[0].Duration);
             Assert.All(tracks, t => Assert.True(t.IsAudio));
@@ -97,13 +100,14 @@ namespace MovieMaker.ElementsManager.Tests
         }
 
         [Fact]
-        public void Text_ReadsItsClipAndXml_AndAHeadOrTailTakesItsTimingFromThePropertyFileOrTheHost()
+        public void Text_ReadsItsClipAndXml_AndAHeadOrTailTakesItsTimingFromThePropertyFileOrTheHost_AndOneWithoutXmlIsNotUsable()
         {
             var clips = Directory.CreateDirectory(Path.Combine(ConfigDir, "clips")).FullName;
             var catalogue = new Catalogue { Extra = { ["resource"] = clips } };
             var caption = catalogue.Add("Caption");
             var intro = catalogue.Add("Intro");
             var outro = catalogue.Add("Outro");
+            var draft = catalogue.Add("Draft");
             MaterialFile(caption, "Caption.webm");
             MaterialFile(caption, "Caption.xml", Effect("caption", null, "font", "Sans"));
             MaterialFile(intro, "Intro.webm");
@@ -112,9 +116,12 @@ namespace MovieMaker.ElementsManager.Tests
             MaterialFile(outro, "Outro.webm");
             MaterialFile(outro, "Outro.xml", Effect("outro", new { textType = "VideoTail" }));
             File.WriteAllText(Path.Combine(clips, "Intro.webm"), "webm");
+            MaterialFile(draft, "Draft.webm");
             File.WriteAllText(Path.Combine(clips, "Outro.webm"), "webm");
+            catalogue.WriteTo(ConfigDir, "text.json");
+            var service = NewService(new HostFiles());
 
-            var texts = Load(catalogue, "text.json", ResourceTypes.Text, new HostFiles());
+            var texts = service.LoadMaterials(ResourceTypes.Text).Item2;
 
             Assert.Equal(Path.Combine(PathUtils.LocalConfigsPath, caption.ToString(), "Caption.webm"), texts[0].TextVideoPath);
             Assert.Equal("caption", texts[0].EffectName);
@@ -125,6 +132,7 @@ namespace MovieMaker.ElementsManager.Tests
                 new object[] { texts[1].FpsLength, texts[1].Fps, texts[1].Duration, texts[1].PreviewPath, texts[1].BarFile });
             Assert.Equal(new object[] { 75, 30.0, "00:00:03", Path.Combine(clips, "Outro.webm"), "NoEmpty" },
                 new object[] { texts[2].FpsLength, texts[2].Fps, texts[2].Duration, texts[2].PreviewPath, texts[2].BarFile });
+            Assert.False(service.ResolveMaterialResource(texts[3], ResourceTypes.Text));
         }
 
         [Fact]
@@ -184,6 +192,8 @@ namespace MovieMaker.ElementsManager.Tests
             var catalogue = new Catalogue();
             var glow = catalogue.Add("Glow", new { EffectType = "1", Duration = "00:00:04", ResourcePathKey = new[] { "resource", "imagepath", "color" } });
             catalogue.Add("Plain", new { EffectType = "Unknown", Duration = "00:00:09" });
+            catalogue.Add("Bare");
+            catalogue.Elements[2]["Extra"] = null;
             var xml = MaterialFile(glow, "Glow.xml", Effect("glow", null, "resource", "glow.mp4", "imagepath", "ResCache/a.png", "color", "red.png"));
 
             var effects = Load(catalogue, "visual_effect.json", ResourceTypes.VisualEffect);
@@ -195,6 +205,7 @@ namespace MovieMaker.ElementsManager.Tests
             Assert.Equal("red.png", effects[0].EffectJson["color"]);
             Assert.Equal(VideoEffectType.Unknown, effects[1].VideoEffectType);
             Assert.Null(effects[1].Duration);
+            Assert.Equal(VideoEffectType.Unknown, effects[2].VideoEffectType);
         }
 
         [Fact]

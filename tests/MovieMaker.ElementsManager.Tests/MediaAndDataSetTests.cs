@@ -77,16 +77,31 @@ namespace MovieMaker.ElementsManager.Tests
         }
 
         [Fact]
-        public void MediaDataSet_ListsATrackWhoseFileIsThere()
+        public void MediaDataSet_ListsATrackWhoseFileIsThere_BundledOrDownloaded()
         {
-            Guid id = Guid.Empty;
-            Cached("music.json", c => { id = c.Add("Tune", new { Length = 100, Duration = "00:00:04", Type = "ogg" }, "Music", false); c.Add("Absent", null, "Music", false); });
-            var track = MaterialFile(id, "Tune.ogg");
+            var local = Directory.CreateDirectory(Path.Combine(PathUtils.AppPath, "test-local-" + Guid.NewGuid().ToString("N"))).FullName;
+            try
+            {
+                Guid id = Guid.Empty;
+                Cached("music.json", c =>
+                {
+                    id = c.Add("Tune", new { Length = 100, Duration = "00:00:04", Type = "ogg" }, "Music", false);
+                    c.Add("Absent", null, "Music", false);
+                    c.Add("Chime", new { Length = 25, Duration = "00:00:01", Type = "wav" }, "Music", false);
+                    c.Elements[2]["Local_File"] = "/" + Path.GetFileName(local);
+                });
+                var track = MaterialFile(id, "Tune.ogg");
+                File.WriteAllText(Path.Combine(local, "Chime.wav"), "wav");
 
-            var tune = Assert.Single(new MediaMaterialDataSet(Logger).ResolveMaterialModel());
+                var tracks = new MediaMaterialDataSet(Logger).ResolveMaterialModel();
 
-            Assert.Equal(track, tune.SourceFileAddress);
-            Assert.EndsWith("music-icon.png", tune.ThumImagePath);
+                Assert.Equal(new[] { track, Path.Combine(local, "Chime.wav") }, tracks.Select(t => t.SourceFileAddress));
+                Assert.EndsWith("music-icon.png", tracks[0].ThumImagePath);
+            }
+            finally
+            {
+                Directory.Delete(local, true);
+            }
         }
 
         [Fact]
@@ -103,7 +118,7 @@ namespace MovieMaker.ElementsManager.Tests
         }
 
         [Fact]
-        public void TextDataSet_TakesFontsThroughTheHostDemoTypeAndTheXmlEffect()
+        public void TextDataSet_TakesFontsThroughTheHostDemoTypeAndTheXmlEffect_AndHidesOneWithoutXml()
         {
             Guid cn = Guid.Empty, en = Guid.Empty;
             Cached("text.json", c =>
@@ -112,6 +127,7 @@ namespace MovieMaker.ElementsManager.Tests
                 c.Extra["ENSupport"] = new[] { "Arial" };
                 cn = c.Add("Title", new { Lang = "cn", TxtType = "Title" }, "Texts");
                 en = c.Add("Subtitle", new { Lang = "en" }, "Texts");
+                c.Add("Draft", new { Lang = "en" }, "Texts");
             });
             MaterialFile(cn, "Title.xml", Effect("title"));
             MaterialFile(en, "Subtitle.xml", Effect("subtitle", null, "size", "12"));
