@@ -115,8 +115,8 @@ namespace MovieMaker.ElementsManager.Tests
             MaterialFile(intro, "Intro.property", "<PropertiesInfo><Video><Length>50</Length><FrameRate>25</FrameRate><Time>00:00:02</Time></Video></PropertiesInfo>");
             MaterialFile(outro, "Outro.webm");
             MaterialFile(outro, "Outro.xml", Effect("outro", new { textType = "VideoTail" }));
-            File.WriteAllText(Path.Combine(clips, "Intro.webm"), "webm");
             MaterialFile(draft, "Draft.webm");
+            File.WriteAllText(Path.Combine(clips, "Intro.webm"), "webm");
             File.WriteAllText(Path.Combine(clips, "Outro.webm"), "webm");
             catalogue.WriteTo(ConfigDir, "text.json");
             var service = NewService(new HostFiles());
