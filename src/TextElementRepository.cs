@@ -115,24 +115,24 @@ namespace MovieMaker.ElementsManager
                     return false;
                 }
                 string propertyPath = Path.Combine(materialModel.MaterialPath, materialModel.DisplayName + ".property");
-                PropertiesInfo properties_ = null;
+                PropertiesInfo propertiesInfo = null;
                 // A cached ".property" file avoids probing the video; without it the file
                 // operation reads the clip directly.
                 if (File.Exists(propertyPath))
                 {
-                    properties_ = _serilizer.DeSerialize<PropertiesInfo>(propertyPath);
+                    propertiesInfo = _serilizer.DeSerialize<PropertiesInfo>(propertyPath);
                 }
                 else
                 {
-                    properties_ = m_fileOpration.GetProperties(resourcePath, "");
+                    propertiesInfo = m_fileOpration.GetProperties(resourcePath, "");
                 }
-                materialModel.FpsLength = properties_.Video.Length;
-                materialModel.Fps = properties_.Video.FrameRate;
-                materialModel.Duration = properties_.Video.Time;
+                materialModel.FpsLength = propertiesInfo.Video.Length;
+                materialModel.Fps = propertiesInfo.Video.FrameRate;
+                materialModel.Duration = propertiesInfo.Video.Time;
                 materialModel.PreviewPath = resourcePath;
                 // BarFile only flags whether the clip has an audio track; "NoEmpty" means audio is
                 // present.
-                materialModel.BarFile = properties_.Audio != null ? "NoEmpty" : string.Empty;
+                materialModel.BarFile = propertiesInfo.Audio != null ? "NoEmpty" : string.Empty;
             }
             return true;
         }

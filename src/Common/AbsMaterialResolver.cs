@@ -62,12 +62,12 @@ namespace MovieMaker.ElementsManager.Common
                 List<ICategory> materialCategories = new List<ICategory>(configContentEntity.Categories.Count);
                 configContentEntity.Categories.ForEach(t =>
                 {
-                    var categoierString = t.ToString();
-                    if (!string.IsNullOrWhiteSpace(categoierString))
+                    var categoryName = t.ToString();
+                    if (!string.IsNullOrWhiteSpace(categoryName))
                     {
                         // Count is the number of element IDs listed in the category, not the
                         // number that load later.
-                        materialCategories.Add(new MaterialModelCategory(categoierString, t.Default, t.SortOrder, t.Icon, t.Elements.Count, t.IsNew)
+                        materialCategories.Add(new MaterialModelCategory(categoryName, t.Default, t.SortOrder, t.Icon, t.Elements.Count, t.IsNew)
                         {
                             Default = t.Default
                         });

@@ -92,12 +92,12 @@ namespace MovieMaker.ElementsManager.Common
 
         protected override bool ProcessingElementExtra(ElementEntity element, MaterialModel materialModel)
         {
-            var ks = GetReplacePathKeys(element);
-            if (ks != null)
+            var pathKeys = GetReplacePathKeys(element);
+            if (pathKeys != null)
             {
-                foreach (var k in ks)
+                foreach (var key in pathKeys)
                 {
-                    if (!keys.Contains(k)) keys.Add(k);
+                    if (!keys.Contains(key)) keys.Add(key);
                 }
             }
             return base.ProcessingElementExtra(element, materialModel);

@@ -43,8 +43,8 @@ namespace MovieMaker.ElementsManager.Common
             if (elementEntity.IsLocalElement)
             {
                 var path = elementEntity.Local_File.TrimStart(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
-                var fileName = Directory.GetFiles(Path.Combine(PathUtils.AppPath, path));
-                return fileName.FirstOrDefault(t => Path.GetFileName(t) == $"{elementEntity}.png"
+                var files = Directory.GetFiles(Path.Combine(PathUtils.AppPath, path));
+                return files.FirstOrDefault(t => Path.GetFileName(t) == $"{elementEntity}.png"
                         || Path.GetFileName(t) == $"{elementEntity}.jpg");
             }
             return Path.Combine(PathUtils.LocalConfigsPath, "images", $"{elementEntity.ID}.png");

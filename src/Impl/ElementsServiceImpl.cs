@@ -132,13 +132,13 @@ namespace MovieMaker.ElementsManager.Impl
                     else
                     {
                         var checker = new OnlineConfigCheckServiceImpl();
-                        var t4c = checker.CheckConfigVersion(result, appVersion);
+                        var checkResult = checker.CheckConfigVersion(result, appVersion);
 
                         // A version list that fails the check is neither saved nor resolved, and
                         // the previously resolved version data stays in effect.
-                        if (!t4c.IsSuccess)
+                        if (!checkResult.IsSuccess)
                         {
-                            m_logger.Log(MovieMaker.LogFactory.LogType.Info, "check config version error:" + t4c.Message, null);
+                            m_logger.Log(MovieMaker.LogFactory.LogType.Info, "check config version error:" + checkResult.Message, null);
                             return;
                         }
 
@@ -473,7 +473,7 @@ namespace MovieMaker.ElementsManager.Impl
         private bool ValidateCompleteByHashCode(string localFile, string resourceMD5)
         {
             bool result = true;
-            string md5File01 = string.Empty;
+            string fileMD5 = string.Empty;
 
             // A missing or blank hash skips the check and counts as valid. The comparison is exact
             // and case sensitive against MD5Utl's output.
@@ -481,9 +481,9 @@ namespace MovieMaker.ElementsManager.Impl
             {
                 using (FileStream stream = File.Open(localFile, FileMode.Open))
                 {
-                    md5File01 = MD5Utl.ComputeHash(stream);
+                    fileMD5 = MD5Utl.ComputeHash(stream);
                 }
-                result = md5File01 == resourceMD5;
+                result = fileMD5 == resourceMD5;
             }
 
             return result;
