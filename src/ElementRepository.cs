@@ -226,7 +226,7 @@ namespace MovieMaker.ElementsManager
             ElementCategoryEntity categoryEntity;
             string categoryPathName = "";
             // An element listed in no category is never shown.
-            categoryEntity = GetCategoryElements(ConfigContent.Categories, elementEntity.ID, out categoryPathName);
+            categoryEntity = GetElementCategory(ConfigContent.Categories, elementEntity.ID, out categoryPathName);
 
             if (categoryEntity == null)
             {
@@ -242,7 +242,7 @@ namespace MovieMaker.ElementsManager
         /// Depth-first search for the first category containing the element, building a dotted path
         /// such as "Parent.Child.Leaf".
         /// </summary>
-        private ElementCategoryEntity GetCategoryElements(List<ElementCategoryEntity> categorys, Guid elementId, out string categoryPath)
+        private ElementCategoryEntity GetElementCategory(List<ElementCategoryEntity> categorys, Guid elementId, out string categoryPath)
         {
             categoryPath = "";
             if (categorys == null || categorys.Count <= 0)
@@ -263,7 +263,7 @@ namespace MovieMaker.ElementsManager
                     if (categoryItem.Children != null && categoryItem.Children.Any())
                     {
                         string categoryPathName = "";
-                        category = GetCategoryElements(categoryItem.Children, elementId, out categoryPathName);
+                        category = GetElementCategory(categoryItem.Children, elementId, out categoryPathName);
                         if (category != null)
                         {
                             categoryPath = categoryItem.ToString().Trim() + "." + categoryPathName;

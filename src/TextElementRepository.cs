@@ -29,7 +29,7 @@ namespace MovieMaker.ElementsManager
         /// are looked up inside each material folder.
         /// </summary>
         private string _textResourcePath;
-        private ISerializer _serilizer;
+        private ISerializer _serializer;
         private IFileOpration m_fileOpration;
         public override MaterialType Type => MaterialType.Text;
 
@@ -39,7 +39,7 @@ namespace MovieMaker.ElementsManager
             m_fileOpration = in_fileOpration;
 
             // The XML serializer reads the ".property" files that cache video and audio metadata.
-            _serilizer = SerializerFactory.GetSerilizer(SerializerProviderType.XmlSerializer, in_logger);
+            _serializer = SerializerFactory.GetSerilizer(SerializerProviderType.XmlSerializer, in_logger);
         }
 
 
@@ -120,7 +120,7 @@ namespace MovieMaker.ElementsManager
                 // operation reads the clip directly.
                 if (File.Exists(propertyPath))
                 {
-                    propertiesInfo = _serilizer.DeSerialize<PropertiesInfo>(propertyPath);
+                    propertiesInfo = _serializer.DeSerialize<PropertiesInfo>(propertyPath);
                 }
                 else
                 {

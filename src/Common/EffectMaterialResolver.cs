@@ -49,13 +49,13 @@ namespace MovieMaker.ElementsManager.Common
                 // XPath "effect" selects a child of the loaded element, so the file needs an
                 // "effect" element under its root.
                 var doc = XElement.Load(xmlPath);
-                var root = doc.XPathSelectElement("effect");
-                if (root != null)
+                var effectEle = doc.XPathSelectElement("effect");
+                if (effectEle != null)
                 {
                     // Throws when the name attribute is missing; the caller's catch then drops the
                     // whole list.
-                    effect_name = root.Attribute("name").Value.Trim();
-                    var items = root.XPathSelectElements("property");
+                    effect_name = effectEle.Attribute("name").Value.Trim();
+                    var items = effectEle.XPathSelectElements("property");
                     foreach (var item in items)
                     {
                         var name = item.Attribute("name");

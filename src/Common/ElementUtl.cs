@@ -9,11 +9,11 @@ namespace MovieMaker.ElementsManager.Common
     /// </summary>
     public class ElementUtl
     {
-        public static bool IsDownloadOfElement(string url)
+        public static bool IsDownloadOfElement(string path)
         {
-            if (Path.HasExtension(url))
-                return File.Exists(url);
-            var dir = new DirectoryInfo(url);
+            if (Path.HasExtension(path))
+                return File.Exists(path);
+            var dir = new DirectoryInfo(path);
             return dir.Exists && dir.GetFiles().Length > 0;
         }
     }

@@ -128,8 +128,8 @@ namespace MovieMaker.ElementsManager.Common
                 // the preview clip itself.
                 if (File.Exists(propertyPath))
                 {
-                    ISerializer serilizer = SerializerFactory.GetSerilizer(SerializerProviderType.MDProvider, m_logger);
-                    propertiesInfo = serilizer.DeSerialize<PropertiesInfo>(propertyPath);
+                    ISerializer serializer = SerializerFactory.GetSerilizer(SerializerProviderType.MDProvider, m_logger);
+                    propertiesInfo = serializer.DeSerialize<PropertiesInfo>(propertyPath);
                 }
                 else
                 {

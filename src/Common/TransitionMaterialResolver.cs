@@ -28,18 +28,18 @@ namespace MovieMaker.ElementsManager.Common
             if (File.Exists(materialModel.SourceFileAddress))
             {
                 var doc = XElement.Load(materialModel.SourceFileAddress);
-                var root = doc.XPathSelectElement("effect");
-                if (root == null)
+                var effectEle = doc.XPathSelectElement("effect");
+                if (effectEle == null)
                 {
                     return false;
                 }
-                var attribute = root.Attribute("name");
+                var attribute = effectEle.Attribute("name");
                 if (attribute == null)
                 {
                     return false;
                 }
                 materialModel.EffectName = attribute.Value.Trim();
-                var elements = root.XPathSelectElements("property");
+                var elements = effectEle.XPathSelectElements("property");
                 Dictionary<string, string> dic = new Dictionary<string, string>();
                 if (elements != null)
                 {

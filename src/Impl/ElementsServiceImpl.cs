@@ -38,7 +38,7 @@ namespace MovieMaker.ElementsManager.Impl
         private MovieMaker.LogFactory.ITF.ILog m_logger;
         private IFileOpration m_fileOpration;
 
-        private Dictionary<ResourceTypes, MergeService> margeContainer = null;
+        private Dictionary<ResourceTypes, MergeService> mergeContainer = null;
 
         private ConfigTrendingEntity configTrendingEntity = null;
 
@@ -61,7 +61,7 @@ namespace MovieMaker.ElementsManager.Impl
             if (!Directory.Exists(images_dir))
                 Directory.CreateDirectory(images_dir);
 
-            margeContainer = new  Dictionary<ResourceTypes, MergeService>();
+            mergeContainer = new  Dictionary<ResourceTypes, MergeService>();
         }
 
         /// <summary>
@@ -163,7 +163,7 @@ namespace MovieMaker.ElementsManager.Impl
         /// </summary>
         public Tuple<List<ICategory>, List<MaterialModel>> LoadMaterials(ResourceTypes materialType)
         {
-            var repository = GetOrCreateMargeInstance(materialType);
+            var repository = GetOrCreateMergeInstance(materialType);
             var localConfigFile = GetResourceFilePath(m_strConfigAppPath, materialType);
 
             if (string.IsNullOrEmpty(localConfigFile))
@@ -192,27 +192,27 @@ namespace MovieMaker.ElementsManager.Impl
 
         public bool ResolveMaterialResource(MaterialModel materialModel, ResourceTypes materialType)
         {
-            return GetOrCreateMargeInstance(materialType).ResolveMaterialResource(materialModel);
+            return GetOrCreateMergeInstance(materialType).ResolveMaterialResource(materialModel);
         }
 
         /// <summary>
         /// The download state is cleared first and set to true only once the thumbnails are
         /// present, or when the config lists no icon pack. A failed download leaves it false.
         /// </summary>
-        private async Task DownOnlineResourceThumbnail(MergeService respository)
+        private async Task DownOnlineResourceThumbnail(MergeService repository)
         {
-            respository.SetDownloadResourceState(false);
+            repository.SetDownloadResourceState(false);
 
-            if (!string.IsNullOrEmpty(respository.ConfigPreviewIcons_Url))
+            if (!string.IsNullOrEmpty(repository.ConfigPreviewIcons_Url))
             {
-                if (await DownloadOnlinePreviewResource(respository))
+                if (await DownloadOnlinePreviewResource(repository))
                 {
-                    respository.SetDownloadResourceState(true);
+                    repository.SetDownloadResourceState(true);
                 }
             }
             else
             {
-                respository.SetDownloadResourceState(true);
+                repository.SetDownloadResourceState(true);
             }
         }
 
@@ -246,7 +246,7 @@ namespace MovieMaker.ElementsManager.Impl
             var needReDownload = true;
             if (File.Exists(local_config_file))
             {
-                var localMergeService = GetOrCreateMargeInstance(materialType);
+                var localMergeService = GetOrCreateMergeInstance(materialType);
                 localMergeService.LoadConfig(local_config_file, true);
 
                 // A config that can't be parsed, or that has no ConfigContent, leaves
@@ -263,7 +263,7 @@ namespace MovieMaker.ElementsManager.Impl
                 }
             }
 
-            var onlineMergeService = GetOrCreateMargeInstance(materialType);
+            var onlineMergeService = GetOrCreateMergeInstance(materialType);
 
             if (needReDownload)
             {
@@ -292,10 +292,10 @@ namespace MovieMaker.ElementsManager.Impl
             return onlineMergeService;
         }
 
-        private async Task<bool> DownloadOnlinePreviewResource(MergeService respository)
+        private async Task<bool> DownloadOnlinePreviewResource(MergeService repository)
         {
             var success = false;
-            var image_file = Path.Combine(m_strLocalConfigsPath, Path.GetFileName(respository.ConfigPreviewIcons_Url));
+            var image_file = Path.Combine(m_strLocalConfigsPath, Path.GetFileName(repository.ConfigPreviewIcons_Url));
             var image_dir = Path.Combine(m_strLocalConfigsPath, "images");
 
             if (!Directory.Exists(image_dir))
@@ -307,14 +307,14 @@ namespace MovieMaker.ElementsManager.Impl
             // downloaded again if any element lacks its {ID}.png.
             if (Directory.GetFiles(image_dir).Length != 0)
             {
-                isNeedToDownload = respository.ConfigContent.Elements.Exists(
+                isNeedToDownload = repository.ConfigContent.Elements.Exists(
                     t => !File.Exists(Path.Combine(image_dir, $"{t.ID}.png"))
                 );
             }
 
             if (isNeedToDownload)
             {
-                if (await httpService.RequestDownLoadAsync(respository.ConfigPreviewIcons_Url, image_file) && File.Exists(image_file))
+                if (await httpService.RequestDownLoadAsync(repository.ConfigPreviewIcons_Url, image_file) && File.Exists(image_file))
                 {
                     // 解压文件
                     CompressUtl.DeCompressDirectory(image_file, Path.Combine(m_strLocalConfigsPath, "images"));
@@ -339,21 +339,21 @@ namespace MovieMaker.ElementsManager.Impl
         }
 
         /// <summary>
-        /// Types that have no case in CreateMargeService are stored as null, and callers that use
+        /// Types that have no case in CreateMergeService are stored as null, and callers that use
         /// the result without a null check would throw.
         /// </summary>
-        private MergeService GetOrCreateMargeInstance(ResourceTypes materialType)
+        private MergeService GetOrCreateMergeInstance(ResourceTypes materialType)
         {
-            if (!margeContainer.ContainsKey(materialType))
+            if (!mergeContainer.ContainsKey(materialType))
             {
-                var instance = CreateMargeService(materialType);
-                margeContainer[materialType]= instance;
+                var instance = CreateMergeService(materialType);
+                mergeContainer[materialType]= instance;
             }
 
-            return margeContainer[materialType];
+            return mergeContainer[materialType];
         }
 
-        private MergeService CreateMargeService(ResourceTypes materialType)
+        private MergeService CreateMergeService(ResourceTypes materialType)
         {
             MergeService instance = null;
 
@@ -510,7 +510,7 @@ namespace MovieMaker.ElementsManager.Impl
 
                 var materialType = GetResourceType(material);
 
-                GetOrCreateMargeInstance(materialType)?.ResolveMaterialResource(material);
+                GetOrCreateMergeInstance(materialType)?.ResolveMaterialResource(material);
 
                 return true;
             }

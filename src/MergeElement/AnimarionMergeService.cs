@@ -14,8 +14,8 @@ namespace MovieMaker.ElementsManager.MergeElement
     /// </summary>
     class AnimarionMergeService : MergeService
     {
-        public AnimarionMergeService(ILog in_logger, string m_strConfigAppPath)
-            : base(m_strConfigAppPath)
+        public AnimarionMergeService(ILog in_logger, string in_strConfigAppPath)
+            : base(in_strConfigAppPath)
         {
             // Online and offline catalogues use separate repository instances so their configs and
             // materials stay apart.

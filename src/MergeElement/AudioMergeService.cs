@@ -12,8 +12,8 @@ namespace MovieMaker.ElementsManager.MergeElement
     /// </summary>
     class AudioMergeService : MergeService
     {
-        public AudioMergeService(ILog in_logger, string m_strConfigAppPath)
-            : base(m_strConfigAppPath)
+        public AudioMergeService(ILog in_logger, string in_strConfigAppPath)
+            : base(in_strConfigAppPath)
         {
             // Audio uses separate repository instances for the online and offline catalogues.
             onlineRepository = new AudioElementRepository(in_logger);

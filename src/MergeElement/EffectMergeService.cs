@@ -18,8 +18,8 @@ namespace MovieMaker.ElementsManager.MergeElement
         /// <summary>
         /// Filter effects are merged from separate online and offline repositories.
         /// </summary>
-        public EffectMergeService(ILog in_logger, string m_strConfigAppPath)
-            : base(m_strConfigAppPath)
+        public EffectMergeService(ILog in_logger, string in_strConfigAppPath)
+            : base(in_strConfigAppPath)
         {
             onlineRepository = new EffectElementRepository(in_logger);
             offlineRepository = new EffectElementRepository(in_logger);

@@ -14,8 +14,8 @@ namespace MovieMaker.ElementsManager.MergeElement
     /// </summary>
     class FilterMergeService : MergeService
     {
-        public FilterMergeService(ILog in_logger, string m_strConfigAppPath)
-            : base(m_strConfigAppPath)
+        public FilterMergeService(ILog in_logger, string in_strConfigAppPath)
+            : base(in_strConfigAppPath)
         {
             // Each side gets its own repository instance so online and offline configs stay
             // separate.

@@ -8,8 +8,8 @@ namespace MovieMaker.ElementsManager.MergeElement
     /// </summary>
     class MotionMergeService : MergeService
     {
-        public MotionMergeService(ILog in_logger, string m_strConfigAppPath)
-            : base(m_strConfigAppPath)
+        public MotionMergeService(ILog in_logger, string in_strConfigAppPath)
+            : base(in_strConfigAppPath)
         {
             // Each catalogue side keeps its own motion repository instance.
             onlineRepository = new MotionElementRepository(in_logger);

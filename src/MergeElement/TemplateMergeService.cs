@@ -10,8 +10,8 @@ namespace MovieMaker.ElementsManager.MergeElement
     /// </summary>
     class TemplateMergeService : MergeService
     {
-        public TemplateMergeService(ILog in_logger, string m_strConfigAppPath)
-            : base(m_strConfigAppPath)
+        public TemplateMergeService(ILog in_logger, string in_strConfigAppPath)
+            : base(in_strConfigAppPath)
         {
             // Online and offline templates load into separate repositories.
             onlineRepository = new TemplateElementRepository(in_logger);

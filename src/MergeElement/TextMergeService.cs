@@ -10,7 +10,7 @@ namespace MovieMaker.ElementsManager.MergeElement
     class TextMergeService : MergeService
     {
         public TextMergeService(IFileOpration in_fileOpration, ILog in_logger,
-            string m_strConfigAppPath) : base(m_strConfigAppPath)
+            string in_strConfigAppPath) : base(in_strConfigAppPath)
         {
             // Both text repositories share the file operation used to probe head and tail clips.
             onlineRepository = new TextElementRepository(in_logger, in_fileOpration);

@@ -13,8 +13,8 @@ namespace MovieMaker.ElementsManager.MergeElement
     /// </summary>
     public class TransitionMergeService : MergeService
     {
-        public TransitionMergeService(ILog in_logger, string m_strConfigAppPath)
-            : base(m_strConfigAppPath)
+        public TransitionMergeService(ILog in_logger, string in_strConfigAppPath)
+            : base(in_strConfigAppPath)
         {
             // Separate instances matter because each keeps its own list of path keys.
             onlineRepository = new TransitionElementRepository(in_logger);
