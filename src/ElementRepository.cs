@@ -121,8 +121,7 @@ namespace MovieMaker.ElementsManager
                 var material = materials.FirstOrDefault(m => m.ID == id);
                 if (material != null)
                 {
-                    var o = material.DeepCopy<MaterialModel>();
-                    materialModels.Add(o);
+                    materialModels.Add(material.DeepCopy<MaterialModel>());
                 }
             }
             return materialModels;

@@ -41,7 +41,6 @@ namespace MovieMaker.ElementsManager.MergeElement
             // the merged tree.
             var categorys = LoadCategorys(resourceTypes);
             var materials = LoadElements(resourceTypes);
-            var onlineRepo = onlineRepository;
             var configTrendingPath = Path.Combine(configAppPath, "config_trending.json");
             foreach (var category in categorys)
             {
@@ -54,13 +53,13 @@ namespace MovieMaker.ElementsManager.MergeElement
                     // Spaces are stripped to match the trending config's keys, e.g. "Sound
                     // Effects" becomes "SoundEffects".
                     var resourceName = category.CategoryName.Replace(" ", "");
-                    var trending = onlineRepo.LoadTrending(configTrendingPath, onlineRepo.Type.ToString(), resourceName);
+                    var trending = onlineRepository.LoadTrending(configTrendingPath, onlineRepository.Type.ToString(), resourceName);
                     List<MaterialModel> trendingResource;
                     if (trending != null)
                     {
                         // Trending entries are copies, so the originals keep their own category
                         // while the copies are reassigned below.
-                        trendingResource = onlineRepo.CopyMaterialsByIds(materials, trending.Trending.Select(t => t.ToString()));
+                        trendingResource = onlineRepository.CopyMaterialsByIds(materials, trending.Trending.Select(t => t.ToString()));
                         if (trendingResource.Any())
                         {
                             // Trending gets sort order 0 and is inserted first so it shows at the
